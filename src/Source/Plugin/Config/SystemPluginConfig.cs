@@ -1,0 +1,7 @@
+namespace Plugin.App.Models.Config
+{
+	public class SystemPluginConfig
+	{
+		public string OrganizationKey { get; set; }
+	}
+}
