@@ -10,6 +10,10 @@ using Plugin.Sdk.Interfaces;
 using System.Reactive.Linq;
 using LazyCache;
 using Plugin.App.Services;
+using Plugin.App.Extensions;
+using Plugin.App.Interface;
+using Plugin.Sdk.Wpf.Services;
+using Splat;
 
 namespace Plugin
 {
@@ -33,6 +37,14 @@ namespace Plugin
 
         public void Run(IContainer container, CompositeDisposable subscription)
         {
+            Locator.CurrentMutable.RegisterLazySingleton<ResourceService>(() => new LightModeResourceService());
+            subscription.Add(container.Resolve<IOperationService>().AddButtonToPluginsMenu("Настройки автозакрытия доставок", viewManager =>
+            {
+                if (viewManager.CheckAdminPermission())
+                {
+                    container.Resolve<IViewService>().ShowConfigurator(viewManager);
+                }
+            }));
             return;
         }
 

@@ -101,7 +101,7 @@ namespace Plugin.App.EventHandlers
 
                 var pluginConfig = _pluginConfigurationService.Get();
 
-                if (deliveryOrder.OrderType.OrderServiceType == OrderServiceTypes.DeliveryPickUp)
+                if (deliveryOrder.OrderType.OrderServiceType == OrderServiceTypes.DeliveryByClient)
                 {
                     _orderChangeService.SelfDeliveryOrderHandle(pluginConfig, deliveryOrder);
                 }

@@ -4,8 +4,6 @@ using Resto.Front.Api;
 using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Security;
-using Resto.Front.Api.Editors.Stubs;
-using Resto.Front.Api.Extensions;
 using Serilog;
 
 namespace Plugin.App.Extensions

@@ -5,7 +5,6 @@ using Resto.Front.Api;
 using Resto.Front.Api.Data.Brd;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Security;
-using Resto.Front.Api.Data.View.Selectors;
 using Serilog;
 using System;
 using System.Linq;

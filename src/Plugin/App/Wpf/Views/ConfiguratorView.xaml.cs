@@ -1,7 +1,5 @@
 #region using
 using Plugin.Sdk.Wpf.Services;
-using Plugin.Constants;
-using Plugin.Sdk.Helpers;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,8 +9,6 @@ using System.Reactive.Linq;
 using Splat;
 using System.Reactive;
 using Plugin.App.Wpf.ViewModels;
-using Plugin.Sdk.Extensions;
-using Plugin.Sdk.ViewModels;
 using Serilog;
 using System.Diagnostics.CodeAnalysis;
 #endregion
