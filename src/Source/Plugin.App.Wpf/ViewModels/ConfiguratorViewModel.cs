@@ -345,8 +345,8 @@ namespace Plugin.App.Wpf.ViewModels
         {
             if (new TimeStringValidator().Validate(DeliveryTimeCloseTimeString).IsValid
                 && new TimeStringValidator().Validate(SelfDeliveryTimeCloseTimeString).IsValid
-                && int.TryParse(DeliveryDurationCloseTimeString, out int n1)
-                && int.TryParse(SelfDeliveryDurationCloseTimeString, out int n2))
+                && int.TryParse(deliveryDurationCloseTimeString, out int n1)
+                && int.TryParse(selfDeliveryDurationCloseTimeString, out int n2))
             {
                 return true;
             }
