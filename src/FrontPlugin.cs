@@ -32,7 +32,6 @@ namespace Plugin
                 .Register(_ => new CachingService())
                 .As<IAppCache>()
                 .SingleInstance();
-            return;
         }
 
         public void Run(IContainer container, CompositeDisposable subscription)
@@ -45,7 +44,6 @@ namespace Plugin
                     container.Resolve<IViewService>().ShowConfigurator(viewManager);
                 }
             }));
-            return;
         }
 
         public void Stop(IContainer container)

@@ -51,15 +51,15 @@ namespace Plugin.App.EventHandlers
             _notificationService = notificationService;
             _logger = logger;
 
-            var сompositeDisposable = new CompositeDisposable();
+            var compositeDisposable = new CompositeDisposable();
 
-            сompositeDisposable.Add(_notificationService.CafeSessionOpening.Subscribe(item =>
+            compositeDisposable.Add(_notificationService.CafeSessionOpening.Subscribe(item =>
             {
                 CafeSessionHandle();
             }));
 
      
-            _subscriptions = сompositeDisposable;
+            _subscriptions = compositeDisposable;
         }
 
         private void CafeSessionHandle()
@@ -68,11 +68,11 @@ namespace Plugin.App.EventHandlers
             {
                 var pluginConfig = _pluginConfigurationService.Get();
 
-                var notExpiredbyBraratroCardDeliveryOrder =
+                var notClosedAndNotMarkedDeliveryOrders =
                     DeliveryOrderHelper.GetNotClosedAndNotMarkedDeliveryOrders(_operationService, _logger);
 
 
-                notExpiredbyBraratroCardDeliveryOrder.ForEach(item =>
+                notClosedAndNotMarkedDeliveryOrders.ForEach(item =>
                 {
                     _cafeSessionService.HandleOrderOnShiftOpening(pluginConfig, item);
                 });

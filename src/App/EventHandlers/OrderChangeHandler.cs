@@ -58,13 +58,13 @@ namespace Plugin.App.EventHandlers
             _orderChangeService = orderChangeService;
             _credentials = credentials;
 
-            var сompositeDisposable = new CompositeDisposable();
+            var compositeDisposable = new CompositeDisposable();
 
-            сompositeDisposable.Add(_notificationService.DeliveryOrderChanged
+            compositeDisposable.Add(_notificationService.DeliveryOrderChanged
                 .Select(item => item.Entity)
                     .Subscribe(DeliveryOrderHandle));
 
-            _subscriptions = сompositeDisposable;
+            _subscriptions = compositeDisposable;
         }
 
         private void DeliveryOrderHandle(Resto.Front.Api.Data.Orders.IDeliveryOrder deliveryOrder)

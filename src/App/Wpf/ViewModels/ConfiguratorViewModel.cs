@@ -341,12 +341,12 @@ namespace Plugin.App.Wpf.ViewModels
 
         #region Commandss
 
-        internal bool CanSaveConfig(string DeliveryTimeCloseTimeString, string SelfDeliveryTimeCloseTimeString, string deliveryDurationCloseTimeString, string selfDeliveryDurationCloseTimeString)
+        internal bool CanSaveConfig(string deliveryTimeCloseTimeString, string selfDeliveryTimeCloseTimeString, string deliveryDurationCloseTimeString, string selfDeliveryDurationCloseTimeString)
         {
-            if (new TimeStringValidator().Validate(DeliveryTimeCloseTimeString).IsValid
-                && new TimeStringValidator().Validate(SelfDeliveryTimeCloseTimeString).IsValid
-                && int.TryParse(deliveryDurationCloseTimeString, out int n1)
-                && int.TryParse(selfDeliveryDurationCloseTimeString, out int n2))
+            if (new TimeStringValidator().Validate(deliveryTimeCloseTimeString).IsValid
+                && new TimeStringValidator().Validate(selfDeliveryTimeCloseTimeString).IsValid
+                && int.TryParse(deliveryDurationCloseTimeString, out _)
+                && int.TryParse(selfDeliveryDurationCloseTimeString, out _))
             {
                 return true;
             }
